@@ -704,7 +704,9 @@ namespace PriviTix
         {
             try
             {
-                if (lstLogging.InvokeRequired)
+                // Once the list's handle is gone, .NET's InvokeRequired is false, Mono's stays true
+                // and its Invoke throws.
+                if (lstLogging.InvokeRequired && lstLogging.IsHandleCreated)
                 {
                     // Invoke blocks the calling worker thread until the item has been added on the
                     // UI thread.
@@ -942,7 +944,16 @@ namespace PriviTix
                 // find the host with WS-Discovery 1.1.
                 var udpDiscordoveryEndpoint = new UdpDiscoveryEndpoint(DiscoveryVersion.WSDiscovery11);
                 MainServiceHost.Description.Behaviors.Add(new ErrorHandlerBehaviorAttribute("BELMEVEL SWS Diagnostics", "", ""));
-                MainServiceHost.AddServiceEndpoint(udpDiscordoveryEndpoint);
+                try
+                {
+                    MainServiceHost.AddServiceEndpoint(udpDiscordoveryEndpoint);
+                }
+                catch (Exception ex)
+                {
+                    // Mono's WCF does not take the discovery endpoint as a system endpoint, so the
+                    // host opens without discovery there.
+                    WriteEventLogMessage("OnStart - " + ex.Message, "Warning", DateTime.Now);
+                }
 
                 // Handlers are attached before Open, so the Opened message is shown.
                 MainServiceHost.Faulted += new EventHandler(MainServiceHost_Faulted);
