@@ -1,0 +1,193 @@
+namespace PriviTix.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using System.ServiceModel;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using System.Windows.Forms;
+    using Xunit;
+
+    /// <summary>
+    /// The machine the tests run on: the stand-in installation registered, as stubs/register.sh
+    /// does, in a registry and event log under a temporary folder, and stubs/ on PATH. Helpers
+    /// drive the program's forms as a user would.
+    /// </summary>
+    public static class Machine
+    {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+        public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+        public static readonly string Temp = Path.Combine(Path.GetTempPath(), "privitix-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string CallsLog = Folder + "/SYSPROWorkflowHost.dll.Log";
+
+        static Machine()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Temp + "/registry");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Temp + "/eventlog");
+            Environment.SetEnvironmentVariable("PATH", Root + "/stubs:" + Environment.GetEnvironmentVariable("PATH"));
+            Register();
+            // The program reads its settings once (Mono's RefreshSection does nothing), so they
+            // are first read after the program has written them.
+            Load();
+        }
+
+        public static void Register()
+        {
+            Process.Start("bash", Root + "/stubs/register.sh").WaitForExit();
+        }
+
+        public static void Unregister()
+        {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\ControlSet001\services\BELMEVEL Workflow Service");
+        }
+
+        /// <summary>
+        /// Creates the main form and shows it, as Application.Run does; its Load asks for the
+        /// configuration, which answer gives (OK on the installed one by default).
+        /// </summary>
+        public static Tester Load(Action<FrmSelectConfig> answer = null)
+        {
+            Task answered = Answer<FrmSelectConfig>(dialog => (answer ?? (d => Click(d, "button1")))(dialog));
+            var tester = new Tester();
+            tester.Show();
+            answered.Wait();
+            return tester;
+        }
+
+        /// <summary>
+        /// Waits on another thread for a form of type T to open, and answers it on its own thread.
+        /// </summary>
+        public static Task Answer<T>(Action<T> answer) where T : Form
+        {
+            return Answer(form => form is T, form => answer((T)form));
+        }
+
+        public static Task<string> AnswerMessageBox()
+        {
+            string caption = null;
+            return Answer(form => form.GetType().Name == "MessageBoxForm", form => { caption = form.Text; form.Close(); })
+                .ContinueWith(task => { task.Wait(); return caption; });
+        }
+
+        /// <summary>
+        /// Answers the next file or folder dialog, which the program runs on a thread of its own,
+        /// from this thread: an Invoke on it does not return under Mono.
+        /// </summary>
+        public static Task AnswerCommonDialog(Action<CommonDialog> answer)
+        {
+            return Answer(form => form.GetType().Name == "DialogForm", form => answer(Field<CommonDialog>(form, "owner")), false);
+        }
+
+        public static Task Answer(Func<Form, bool> match, Action<Form> answer, bool onFormThread = true)
+        {
+            return Task.Run(() =>
+            {
+                for (DateTime end = DateTime.Now.AddSeconds(30); DateTime.Now < end; Thread.Sleep(50))
+                {
+                    Form form = null;
+                    try
+                    {
+                        form = Application.OpenForms.Cast<Form>().FirstOrDefault(open => match(open) && open.Visible && open.IsHandleCreated);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                    if (form != null)
+                    {
+                        if (onFormThread)
+                        {
+                            form.Invoke(new Action(() => answer(form)));
+                        }
+                        else
+                        {
+                            answer(form);
+                        }
+                        return;
+                    }
+                }
+                throw new TimeoutException("No form to answer");
+            });
+        }
+
+        public static Control Find(Control form, string name)
+        {
+            return form.Controls.Find(name, true)[0];
+        }
+
+        public static void Click(Control form, string button)
+        {
+            ((Button)Find(form, button)).PerformClick();
+        }
+
+        public static object Call(object target, string method, params object[] args)
+        {
+            try
+            {
+                return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        public static IEnumerable<ListViewItem> Items(Tester tester)
+        {
+            return Field<ListView>(tester, "lstLogging").Items.Cast<ListViewItem>();
+        }
+
+        public static List<string> Lines(Tester tester)
+        {
+            return Items(tester).Select(item => item.Text).ToList();
+        }
+
+        /// <summary>
+        /// Lets the form's thread run, so that the lines that other threads send it are listed,
+        /// until the condition holds.
+        /// </summary>
+        public static void WaitFor(Tester tester, Func<List<string>, bool> condition)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(30); !condition(Lines(tester)); Thread.Sleep(20))
+            {
+                Assert.True(DateTime.Now < end, "Timed out; listed: " + string.Join(" | ", Lines(tester)));
+                Application.DoEvents();
+            }
+        }
+
+        public static int Count(List<string> lines, string text)
+        {
+            return lines.Count(line => line.Contains(text));
+        }
+
+        /// <summary>
+        /// Starts diagnostics and waits for each instance's last result, the library version.
+        /// </summary>
+        public static void Start(Tester tester)
+        {
+            int before = Count(Lines(tester), "Host Library version");
+            Call(tester, "BtnStart_Click", null, EventArgs.Empty);
+            WaitFor(tester, lines => Count(lines, "Host Library version") == before + 2);
+        }
+
+        /// <summary>
+        /// Closes the service host that Start opened, so that the next test has its ports.
+        /// </summary>
+        public static void CloseHost(Tester tester)
+        {
+            ServiceHost host = Field<ServiceHost>(tester, "MainServiceHost");
+            if (host != null)
+            {
+                host.Abort();
+            }
+        }
+    }
+}
