@@ -30,6 +30,7 @@ namespace PriviTix.Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Temp + "/eventlog");
             Environment.SetEnvironmentVariable("PATH", Root + "/stubs:" + Environment.GetEnvironmentVariable("PATH"));
             Register();
+            CloseForgottenMessageBoxes();
             // The program reads its settings once (Mono's RefreshSection does nothing), so they
             // are first read after the program has written them.
             Load();
@@ -38,6 +39,42 @@ namespace PriviTix.Tests
         public static void Register()
         {
             Process.Start("bash", Root + "/stubs/register.sh").WaitForExit();
+        }
+
+        /// <summary>
+        /// A message box that no test answers within ten seconds is closed, so that the test
+        /// fails on what follows and does not hang.
+        /// </summary>
+        private static void CloseForgottenMessageBoxes()
+        {
+            var seen = new Dictionary<Form, DateTime>();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    Thread.Sleep(500);
+                    Form[] boxes;
+                    try
+                    {
+                        boxes = Application.OpenForms.Cast<Form>().Where(form => form.GetType().Name == "MessageBoxForm" && form.Visible).ToArray();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        continue;
+                    }
+                    foreach (Form box in boxes)
+                    {
+                        if (!seen.ContainsKey(box))
+                        {
+                            seen[box] = DateTime.Now;
+                        }
+                        else if (DateTime.Now - seen[box] > TimeSpan.FromSeconds(10))
+                        {
+                            box.BeginInvoke(new Action(box.Close));
+                        }
+                    }
+                }
+            }) { IsBackground = true }.Start();
         }
 
         public static void Unregister()
@@ -51,7 +88,14 @@ namespace PriviTix.Tests
         /// </summary>
         public static Tester Load(Action<FrmSelectConfig> answer = null)
         {
-            Task answered = Answer<FrmSelectConfig>(dialog => (answer ?? (d => Click(d, "button1")))(dialog));
+            Task answered = Answer<FrmSelectConfig>(dialog =>
+            {
+                (answer ?? (d => Click(d, "button1")))(dialog);
+                if (dialog.DialogResult == DialogResult.None)
+                {
+                    throw new InvalidOperationException("The dialog did not close on the answer");
+                }
+            });
             var tester = new Tester();
             tester.Show();
             answered.Wait();
@@ -98,13 +142,27 @@ namespace PriviTix.Tests
                     }
                     if (form != null)
                     {
+                        Action answerOrClose = () =>
+                        {
+                            try
+                            {
+                                answer(form);
+                            }
+                            catch (Exception)
+                            {
+                                // A failed answer closes the form, so that the test fails and
+                                // does not hang.
+                                form.Close();
+                                throw;
+                            }
+                        };
                         if (onFormThread)
                         {
-                            form.Invoke(new Action(() => answer(form)));
+                            form.Invoke(answerOrClose);
                         }
                         else
                         {
-                            answer(form);
+                            answerOrClose();
                         }
                         return;
                     }

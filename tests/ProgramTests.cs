@@ -24,6 +24,7 @@ namespace PriviTix.Tests
             });
             var main = new Thread(() => typeof(Tester).Assembly.GetType("PriviTix.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
             main.SetApartmentState(ApartmentState.STA);
+            main.IsBackground = true;
             main.Start();
 
             answered.Wait();
