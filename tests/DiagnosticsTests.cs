@@ -24,8 +24,7 @@ namespace PriviTix.Tests
         [Fact]
         public void StartHostsTheServiceAndStartsEachInstance()
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 Start(tester);
 
@@ -38,37 +37,27 @@ namespace PriviTix.Tests
                     Assert.Contains("2 workflows started. (Instance " + instance + ")", lines);
                 }
                 Assert.Equal(2, Count(lines, "BELMEVEL Workflow Host Library version: 1.0.0.0"));
-            }
-            finally
-            {
-                CloseHost(tester);
-            }
+            });
         }
    
 
         [Fact]
         public void PrepareWarnsWhenTheServiceAlreadyAnswers()
         {
-            Tester running = Load();
-            try
+            Diagnose(running =>
             {
                 Start(running);
 
                 Tester tester = Load();
 
                 Assert.Equal(new[] { "The BELMEVEL Workflow Service must be stopped before diagnostics can be performed." }, Lines(tester));
-            }
-            finally
-            {
-                CloseHost(running);
-            }
+            });
         }
 
         [Fact]
         public void SafeModeStartsNoWorkflowAndNormalModeStartsThemAgain()
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 Call(tester, "tdbSafeMode_Click", null, EventArgs.Empty);
                 Start(tester);
@@ -81,11 +70,7 @@ namespace PriviTix.Tests
                 Start(tester);
                 Assert.DoesNotContain("safemode", File.ReadAllText(Folder + "/appSettings.config"));
                 Assert.Equal(2, Count(Lines(tester), "2 workflows started. (Instance Instance"));
-            }
-            finally
-            {
-                CloseHost(tester);
-            }
+            });
         }
 
         [Theory]
@@ -93,26 +78,20 @@ namespace PriviTix.Tests
         [InlineData("<add key=\"safemode\" value=\"none\" />")]
         public void SafeModeSetsAnExistingEntryToAll(string entry)
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 File.WriteAllText(Folder + "/appSettings.config", File.ReadAllText(Folder + "/appSettings.config").Replace("</appSettings>", entry + "</appSettings>"));
                 Call(tester, "tdbSafeMode_Click", null, EventArgs.Empty);
                 Start(tester);
 
                 Assert.Equal(1, Count(File.ReadAllLines(Folder + "/appSettings.config").ToList(), "<add key=\"safemode\" value=\"all\" />"));
-            }
-            finally
-            {
-                CloseHost(tester);
-            }
+            });
         }
 
         [Fact]
         public void StopStopsTheWorkflowsOfEachInstance()
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 Start(tester);
                 Call(tester, "BtnStop_Click", null, EventArgs.Empty);
@@ -120,18 +99,13 @@ namespace PriviTix.Tests
 
                 Assert.Contains("StopAllWorkflows(Instance1) - 2 workflows stopped.", File.ReadAllText(CallsLog));
                 Assert.True(Field<System.Windows.Forms.ToolStripButton>(tester, "BtnStart").Enabled);
-            }
-            finally
-            {
-                CloseHost(tester);
-            }
+            });
         }
 
         [Fact]
         public void TheServiceEventLogIsListedWithEachEntryType()
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 Call(tester, "tdbSafeMode_Click", null, EventArgs.Empty);
                 Start(tester);
@@ -142,18 +116,13 @@ namespace PriviTix.Tests
                 Assert.Equal(0, items.First(item => item.Text == "Service has Opened").ImageIndex);
                 Assert.Equal(1, items.First(item => item.Text == "The service runs in safe mode: no workflows started. (Instance1)").ImageIndex);
                 Assert.Equal(2, items.First(item => item.Text == "A workflow failed.").ImageIndex);
-            }
-            finally
-            {
-                CloseHost(tester);
-            }
+            });
         }
 
         [Fact]
         public void CloseRemovesTheCopiesAndStopsTheInstances()
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 Start(tester);
                 var log = new System.Diagnostics.EventLog("SYSPROSWS");
@@ -168,11 +137,7 @@ namespace PriviTix.Tests
                 {
                     Assert.True(DateTime.Now < end, "The instances were not stopped");
                 }
-            }
-            finally
-            {
-                CloseHost(tester);
-            }
+            });
         }
     }
 }

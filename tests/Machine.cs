@@ -237,14 +237,19 @@ namespace PriviTix.Tests
         }
 
         /// <summary>
-        /// Closes the service host that Start opened, so that the next test has its ports.
+        /// Loads the program and runs the test on it; then closes the service host that a start
+        /// opened, so that the next test has its ports.
         /// </summary>
-        public static void CloseHost(Tester tester)
+        public static void Diagnose(Action<Tester> test)
         {
-            ServiceHost host = Field<ServiceHost>(tester, "MainServiceHost");
-            if (host != null)
+            Tester tester = Load();
+            try
             {
-                host.Abort();
+                test(tester);
+            }
+            finally
+            {
+                Field<ServiceHost>(tester, "MainServiceHost")?.Abort();
             }
         }
     }

@@ -47,8 +47,7 @@ namespace PriviTix.Tests
         [Fact]
         public void TheHostLogsInDetailWhenDetailedLogIsSet()
         {
-            Tester tester = Load();
-            try
+            Diagnose(tester =>
             {
                 File.Delete(Folder + "/PriviTix.exe.Log");
                 Start(tester);
@@ -57,12 +56,7 @@ namespace PriviTix.Tests
                 Helper.LoggingEnabled = false;
                 Helper.LogMessage("Not logged");
                 Assert.DoesNotContain("Not logged", File.ReadAllText(Folder + "/PriviTix.exe.Log"));
-            }
-            finally
-            {
-                Helper.LoggingEnabled = true;
-                CloseHost(tester);
-            }
+            });
         }
 
         [Fact]
