@@ -64,7 +64,7 @@ namespace BELMEVELHostLibrary
 
         public bool HandleError(Exception error)
         {
-            EventLog.WriteEntry(EventSource, HostName + " - " + error.Message, EventLogEntryType.Error);
+            EventLog.WriteEntry(EventSource, HostName + " - " + error.GetBaseException().Message, EventLogEntryType.Error);
             return false;
         }
 
