@@ -4,7 +4,6 @@ namespace PriviTix.Tests
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
-    using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
     using System.Xml.Linq;
@@ -21,11 +20,8 @@ namespace PriviTix.Tests
             Call(tester, "tsbViewLog_Click", null, EventArgs.Empty);
 
             string notepad = null;
-            for (DateTime end = DateTime.Now.AddSeconds(30); notepad == null; Thread.Sleep(50))
-            {
-                Assert.True(DateTime.Now < end, "notepad did not show the calls log");
-                notepad = Directory.GetDirectories("/proc").FirstOrDefault(process => ReadCommand(process) == "xmessage\0-file\0" + CallsLog + "\0");
-            }
+            WaitFor(() => (notepad = Directory.GetDirectories("/proc").FirstOrDefault(process => ReadCommand(process) == "xmessage\0-file\0" + CallsLog + "\0")) != null,
+                    () => "notepad did not show the calls log");
             Process.GetProcessById(int.Parse(Path.GetFileName(notepad))).Kill();
 
             File.Delete(CallsLog);
@@ -73,11 +69,7 @@ namespace PriviTix.Tests
             Call(tester, "btnExport_Click", null, EventArgs.Empty);
             chosen.Wait();
             Task<string> box = AnswerMessageBox();
-            for (DateTime end = DateTime.Now.AddSeconds(30); !box.IsCompleted; Thread.Sleep(20))
-            {
-                Assert.True(DateTime.Now < end);
-                Application.DoEvents();
-            }
+            WaitFor(() => box.IsCompleted, () => "The export said nothing");
 
             Assert.Equal("SWS diagnostics export", box.Result);
             Assert.Equal("calls", File.ReadAllText(Directory.GetFiles(folder, "SWSDiagnosticsCallsLog*.txt").Single()));

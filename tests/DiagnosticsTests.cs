@@ -39,7 +39,6 @@ namespace PriviTix.Tests
                 Assert.Equal(2, Count(lines, "BELMEVEL Workflow Host Library version: 1.0.0.0"));
             });
         }
-   
 
         [Fact]
         public void PrepareWarnsWhenTheServiceAlreadyAnswers()
@@ -133,10 +132,7 @@ namespace PriviTix.Tests
 
                 Assert.False(File.Exists(Folder + "/appSettings.config"));
                 Assert.False(Directory.Exists(Folder + "/Templates"));
-                for (DateTime end = DateTime.Now.AddSeconds(30); stopped() < before + 2; System.Threading.Thread.Sleep(50))
-                {
-                    Assert.True(DateTime.Now < end, "The instances were not stopped");
-                }
+                WaitFor(() => stopped() >= before + 2, () => "The instances were not stopped");
             });
         }
     }

@@ -31,6 +31,9 @@ namespace PriviTix.Tests
             Environment.SetEnvironmentVariable("PATH", Root + "/stubs:" + Environment.GetEnvironmentVariable("PATH"));
             Register();
             CloseForgottenMessageBoxes();
+            // Each test opens a host of its own on the same address; a kept-alive connection to an
+            // earlier one is not answered under Mono.
+            System.Net.ServicePointManager.MaxServicePointIdleTime = 0;
             // The program reads its settings once (Mono's RefreshSection does nothing), so they
             // are first read after the program has written them.
             Load();
@@ -135,7 +138,9 @@ namespace PriviTix.Tests
                     Form form = null;
                     try
                     {
-                        form = Application.OpenForms.Cast<Form>().FirstOrDefault(open => match(open) && open.Visible && open.IsHandleCreated);
+                        // Until Mono says that the form needs an Invoke, its Invoke runs the answer
+                        // on this thread.
+                        form = Application.OpenForms.Cast<Form>().FirstOrDefault(open => match(open) && open.Visible && open.IsHandleCreated && (open.InvokeRequired || !onFormThread));
                     }
                     catch (InvalidOperationException)
                     {
@@ -209,16 +214,21 @@ namespace PriviTix.Tests
         }
 
         /// <summary>
-        /// Lets the form's thread run, so that the lines that other threads send it are listed,
-        /// until the condition holds.
+        /// Lets this thread's forms run, so that what other threads send them is done, until the
+        /// condition holds; fails after 30 seconds.
         /// </summary>
-        public static void WaitFor(Tester tester, Func<List<string>, bool> condition)
+        public static void WaitFor(Func<bool> condition, Func<string> failure)
         {
-            for (DateTime end = DateTime.Now.AddSeconds(30); !condition(Lines(tester)); Thread.Sleep(20))
+            for (DateTime end = DateTime.Now.AddSeconds(30); !condition(); Thread.Sleep(20))
             {
-                Assert.True(DateTime.Now < end, "Timed out; listed: " + string.Join(" | ", Lines(tester)));
+                Assert.True(DateTime.Now < end, failure());
                 Application.DoEvents();
             }
+        }
+
+        public static void WaitFor(Tester tester, Func<List<string>, bool> condition)
+        {
+            WaitFor(() => condition(Lines(tester)), () => "Timed out; listed: " + string.Join(" | ", Lines(tester)));
         }
 
         public static int Count(List<string> lines, string text)
@@ -249,7 +259,13 @@ namespace PriviTix.Tests
             }
             finally
             {
-                Field<ServiceHost>(tester, "MainServiceHost")?.Abort();
+                // Closed, not aborted: Mono's Abort leaves the host's listener registered, and
+                // the next host on the address then never answers.
+                ServiceHost host = Field<ServiceHost>(tester, "MainServiceHost");
+                if (host != null && host.State == CommunicationState.Opened)
+                {
+                    host.Close();
+                }
             }
         }
     }
