@@ -498,6 +498,17 @@ namespace PriviTix
                 string restPort = ConfigurationManager.AppSettings["servicerestport"];
                 string soapPort = ConfigurationManager.AppSettings["servicesoapport"];
 
+                // StartSWS's defaults, so a service running without these settings is found.
+                if (string.IsNullOrEmpty(serviceBaseAddress))
+                {
+                    serviceBaseAddress = "localhost/BELMEVELWorkflowService/";
+                }
+
+                if (string.IsNullOrEmpty(soapBinding))
+                {
+                    soapBinding = "nettcp";
+                }
+
                 if (!string.IsNullOrEmpty(restPort))
                 {
                     serviceBaseAddress.Insert(serviceBaseAddress.IndexOf("/"), string.Format(":{0}", restPort));
@@ -511,8 +522,8 @@ namespace PriviTix
 
                 soapBinding = soapBinding.ToLower();
                 string soapServiceBaseAddress = string.Empty;
-                // The binding name is lower-cased, and a null setting throws here. The outer catch
-                // turns that into false.
+                // The binding name is lower-cased. Any exception from here on is turned into false
+                // by the outer catch.
                 Binding serviceBinding = GetCurrentBinding(soapBinding, serviceSoapAddress, out soapServiceBaseAddress);
 
                 if (!soapServiceBaseAddress.EndsWith("/"))
@@ -856,8 +867,7 @@ namespace PriviTix
                 string restPort = ConfigurationManager.AppSettings["servicerestport"];
                 string soapPort = ConfigurationManager.AppSettings["servicesoapport"];
 
-                // These defaults apply only to hosting. CheckSWSStarted and StopSWS use the raw
-                // settings without them.
+                // CheckSWSStarted and StopSWS apply the same defaults, without the warnings.
                 if (string.IsNullOrEmpty(serviceBaseAddress))
                 {
                     serviceBaseAddress = "localhost/BELMEVELWorkflowService/";
@@ -1113,6 +1123,17 @@ namespace PriviTix
                 string serviceBaseAddress = ConfigurationManager.AppSettings["servicebaseaddress"];
                 string soapBinding = ConfigurationManager.AppSettings["servicesoapbinding"];
                 string soapPort = ConfigurationManager.AppSettings["servicesoapport"];
+
+                // StartSWS's defaults, so a host started without these settings is reached.
+                if (string.IsNullOrEmpty(serviceBaseAddress))
+                {
+                    serviceBaseAddress = "localhost/BELMEVELWorkflowService/";
+                }
+
+                if (string.IsNullOrEmpty(soapBinding))
+                {
+                    soapBinding = "nettcp";
+                }
 
                 string serviceSoapAddress = serviceBaseAddress;
                 if (!string.IsNullOrEmpty(soapPort))

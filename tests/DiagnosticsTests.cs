@@ -40,14 +40,16 @@ namespace PriviTix.Tests
             });
         }
 
-        [Fact]
-        public void PrepareWarnsWhenTheServiceAlreadyAnswers()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("servicebaseaddress")]
+        public void PrepareWarnsWhenTheServiceAlreadyAnswers(string missingSetting)
         {
             Diagnose(running =>
             {
                 Start(running);
 
-                Tester tester = Load();
+                Tester tester = Load(missingSetting == null ? null : Without(missingSetting));
 
                 Assert.Equal(new[] { "The BELMEVEL Workflow Service must be stopped before diagnostics can be performed." }, Lines(tester));
             });
@@ -87,8 +89,10 @@ namespace PriviTix.Tests
             });
         }
 
-        [Fact]
-        public void StopStopsTheWorkflowsOfEachInstance()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("servicebaseaddress")]
+        public void StopStopsTheWorkflowsOfEachInstance(string missingSetting)
         {
             Diagnose(tester =>
             {
@@ -98,7 +102,7 @@ namespace PriviTix.Tests
 
                 Assert.Contains("StopAllWorkflows(Instance1) - 2 workflows stopped.", File.ReadAllText(CallsLog));
                 Assert.True(Field<System.Windows.Forms.ToolStripButton>(tester, "BtnStart").Enabled);
-            });
+            }, missingSetting == null ? null : Without(missingSetting));
         }
 
         [Fact]

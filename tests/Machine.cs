@@ -34,9 +34,6 @@ namespace PriviTix.Tests
             // Each test opens a host of its own on the same address; a kept-alive connection to an
             // earlier one is not answered under Mono.
             System.Net.ServicePointManager.MaxServicePointIdleTime = 0;
-            // The program reads its settings once (Mono's RefreshSection does nothing), so they
-            // are first read after the program has written them.
-            Load();
         }
 
         public static void Register()
@@ -93,6 +90,10 @@ namespace PriviTix.Tests
         {
             Task answered = Answer<FrmSelectConfig>(dialog =>
             {
+                // Mono's RefreshSection does nothing. Once the read configuration is forgotten,
+                // the program reads the settings that it writes on OK, as it does on .NET.
+                object system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
                 (answer ?? (d => Click(d, "button1")))(dialog);
                 if (dialog.DialogResult == DialogResult.None)
                 {
@@ -103,6 +104,22 @@ namespace PriviTix.Tests
             tester.Show();
             answered.Wait();
             return tester;
+        }
+
+        /// <summary>
+        /// Answers the configuration dialog with a copy of the installed configuration file that
+        /// lacks one setting.
+        /// </summary>
+        public static Action<FrmSelectConfig> Without(string setting)
+        {
+            string file = Temp + "/BELMEVELWorkflowHostService.exe.config";
+            File.WriteAllLines(file, File.ReadAllLines(Root + "/stubs/service/BELMEVELWorkflowHostService.exe.config").Where(line => !line.Contains("\"" + setting + "\"")));
+            return dialog =>
+            {
+                ((RadioButton)Find(dialog, "rbtCustom")).Checked = true;
+                Find(dialog, "txtConfig").Text = file;
+                Click(dialog, "button1");
+            };
         }
 
         /// <summary>
@@ -250,9 +267,9 @@ namespace PriviTix.Tests
         /// Loads the program and runs the test on it; then closes the service host that a start
         /// opened, so that the next test has its ports.
         /// </summary>
-        public static void Diagnose(Action<Tester> test)
+        public static void Diagnose(Action<Tester> test, Action<FrmSelectConfig> answer = null)
         {
-            Tester tester = Load();
+            Tester tester = Load(answer);
             try
             {
                 test(tester);
