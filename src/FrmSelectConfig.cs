@@ -134,10 +134,19 @@ namespace PriviTix
                 // being assigned directly.
                 Thread oThread = new Thread(delegate ()
                 {
+                    // The dialog has no owner, so the form stays clickable while it is open. A second
+                    // Browse meanwhile shows nothing, so that two threads never show the same dialog.
+                    if (!Monitor.TryEnter(this.ofdSelectConfig))
+                    {
+                        return;
+                    }
+
                     if (this.ofdSelectConfig.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         this.UpdatetxtConfig(ofdSelectConfig.FileName, true);
                     }
+
+                    Monitor.Exit(this.ofdSelectConfig);
                 }
                 );
                 // The apartment state must be set before Start. It cannot be changed once the
@@ -221,13 +230,21 @@ namespace PriviTix
         {
             try
             {
-                // Runs on an STA thread for the same reason as the configuration browse.
+                // Runs on an STA thread, and shows one dialog at a time, for the same reasons as the
+                // configuration browse.
                 Thread oThread = new Thread(delegate ()
                 {
+                    if (!Monitor.TryEnter(this.fbdSelectTemplates))
+                    {
+                        return;
+                    }
+
                     if (this.fbdSelectTemplates.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         this.UpdatetxtConfig(this.fbdSelectTemplates.SelectedPath, false);
                     }
+
+                    Monitor.Exit(this.fbdSelectTemplates);
                 }
                 );
                 oThread.SetApartmentState(ApartmentState.STA);
