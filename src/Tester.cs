@@ -34,6 +34,12 @@ namespace PriviTix
         /// the constant.
         /// </summary>
         const int GENERAL_MAX = 2147483647;
+        /// <summary>
+        /// StartSWS, CheckSWSStarted and StopSWS use these when a setting is missing, so all three
+        /// reach the same address.
+        /// </summary>
+        const string DEFAULT_BASE_ADDRESS = "localhost/BELMEVELWorkflowService/";
+        const string DEFAULT_SOAP_BINDING = "nettcp";
         private ServiceHost MainServiceHost;
         private string ConfigFilenameInUse;
         private string ServiceModelConfigFilenameInUse;
@@ -501,12 +507,12 @@ namespace PriviTix
                 // StartSWS's defaults, so a service running without these settings is found.
                 if (string.IsNullOrEmpty(serviceBaseAddress))
                 {
-                    serviceBaseAddress = "localhost/BELMEVELWorkflowService/";
+                    serviceBaseAddress = DEFAULT_BASE_ADDRESS;
                 }
 
                 if (string.IsNullOrEmpty(soapBinding))
                 {
-                    soapBinding = "nettcp";
+                    soapBinding = DEFAULT_SOAP_BINDING;
                 }
 
                 if (!string.IsNullOrEmpty(restPort))
@@ -870,13 +876,13 @@ namespace PriviTix
                 // CheckSWSStarted and StopSWS apply the same defaults, without the warnings.
                 if (string.IsNullOrEmpty(serviceBaseAddress))
                 {
-                    serviceBaseAddress = "localhost/BELMEVELWorkflowService/";
+                    serviceBaseAddress = DEFAULT_BASE_ADDRESS;
                     WriteEventLogMessage("OnStart - The ServiceBaseAddress entry is NOT found in the App.Config file.", "Warning", DateTime.Now);
                 }
 
                 if (string.IsNullOrEmpty(soapBinding))
                 {
-                    soapBinding = "nettcp";
+                    soapBinding = DEFAULT_SOAP_BINDING;
                     WriteEventLogMessage("OnStart - The servicesoapbinding entry is NOT found in the App.Config file.", "Warning", DateTime.Now);
                 }
 
@@ -1127,12 +1133,12 @@ namespace PriviTix
                 // StartSWS's defaults, so a host started without these settings is reached.
                 if (string.IsNullOrEmpty(serviceBaseAddress))
                 {
-                    serviceBaseAddress = "localhost/BELMEVELWorkflowService/";
+                    serviceBaseAddress = DEFAULT_BASE_ADDRESS;
                 }
 
                 if (string.IsNullOrEmpty(soapBinding))
                 {
-                    soapBinding = "nettcp";
+                    soapBinding = DEFAULT_SOAP_BINDING;
                 }
 
                 string serviceSoapAddress = serviceBaseAddress;
