@@ -15,19 +15,19 @@ namespace PriviTix
     public class FrmSelectConfig : Form
     {
         private IContainer components;
-        private Button button1;
-        private Button button2;
+        private Button btnOK;
+        private Button btnCancel;
         private OpenFileDialog ofdSelectConfig;
         private GroupBox gbxWorkflowConfig;
         private RadioButton rbtCustom;
         private RadioButton rbtDefault;
-        private Label label1;
+        private Label lblConfigNotify;
         private Button btnBrowse;
         private TextBox txtConfig;
         private GroupBox gbxWorkflowTemplates;
         private RadioButton rbtCustomTemplates;
         private RadioButton rbtDefaultTemplates;
-        private Label lblTemplatesNotfiy;
+        private Label lblTemplatesNotify;
         private Button btnBrowseTemplates;
         private TextBox txtTemplates;
         private FolderBrowserDialog fbdSelectTemplates;
@@ -125,7 +125,7 @@ namespace PriviTix
         /// Opens the file dialog which requests a selection of the workflow
         /// config file.
         /// </summary>
-        private void button3_Click(object sender, EventArgs e)
+        private void btnBrowse_Click(object sender, EventArgs e)
         {
             try
             {
@@ -178,7 +178,7 @@ namespace PriviTix
         /// Loads the selected config file from either the built in file or the
         /// browsed file.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnOK_Click(object sender, EventArgs e)
         {
             if (this.rbtCustom.Checked)
             {
@@ -283,19 +283,19 @@ namespace PriviTix
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmSelectConfig));
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.ofdSelectConfig = new System.Windows.Forms.OpenFileDialog();
             this.gbxWorkflowConfig = new System.Windows.Forms.GroupBox();
             this.rbtCustom = new System.Windows.Forms.RadioButton();
             this.rbtDefault = new System.Windows.Forms.RadioButton();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblConfigNotify = new System.Windows.Forms.Label();
             this.btnBrowse = new System.Windows.Forms.Button();
             this.txtConfig = new System.Windows.Forms.TextBox();
             this.gbxWorkflowTemplates = new System.Windows.Forms.GroupBox();
             this.rbtCustomTemplates = new System.Windows.Forms.RadioButton();
             this.rbtDefaultTemplates = new System.Windows.Forms.RadioButton();
-            this.lblTemplatesNotfiy = new System.Windows.Forms.Label();
+            this.lblTemplatesNotify = new System.Windows.Forms.Label();
             this.btnBrowseTemplates = new System.Windows.Forms.Button();
             this.txtTemplates = new System.Windows.Forms.TextBox();
             this.fbdSelectTemplates = new System.Windows.Forms.FolderBrowserDialog();
@@ -306,25 +306,25 @@ namespace PriviTix
             ((System.ComponentModel.ISupportInitialize)(this.pbxWarningImage)).BeginInit();
             this.SuspendLayout();
             // 
-            // button1
+            // btnOK
             // 
-            this.button1.Location = new System.Drawing.Point(345, 349);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 3;
-            this.button1.Text = "OK";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnOK.Location = new System.Drawing.Point(345, 349);
+            this.btnOK.Name = "btnOK";
+            this.btnOK.Size = new System.Drawing.Size(75, 23);
+            this.btnOK.TabIndex = 3;
+            this.btnOK.Text = "OK";
+            this.btnOK.UseVisualStyleBackColor = true;
+            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             // 
-            // button2
+            // btnCancel
             // 
-            this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.button2.Location = new System.Drawing.Point(426, 349);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(75, 23);
-            this.button2.TabIndex = 4;
-            this.button2.Text = "Cancel";
-            this.button2.UseVisualStyleBackColor = true;
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btnCancel.Location = new System.Drawing.Point(426, 349);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(75, 23);
+            this.btnCancel.TabIndex = 4;
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
             // 
             // ofdSelectConfig
             // 
@@ -335,7 +335,7 @@ namespace PriviTix
             // 
             this.gbxWorkflowConfig.Controls.Add(this.rbtCustom);
             this.gbxWorkflowConfig.Controls.Add(this.rbtDefault);
-            this.gbxWorkflowConfig.Controls.Add(this.label1);
+            this.gbxWorkflowConfig.Controls.Add(this.lblConfigNotify);
             this.gbxWorkflowConfig.Controls.Add(this.btnBrowse);
             this.gbxWorkflowConfig.Controls.Add(this.txtConfig);
             this.gbxWorkflowConfig.Location = new System.Drawing.Point(12, 47);
@@ -369,15 +369,15 @@ namespace PriviTix
     " the machine.";
             this.rbtDefault.UseVisualStyleBackColor = true;
             // 
-            // label1
+            // lblConfigNotify
             // 
-            this.label1.AutoSize = true;
-            this.label1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label1.Location = new System.Drawing.Point(5, 29);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(441, 13);
-            this.label1.TabIndex = 18;
-            this.label1.Text = "A BELMEVEL Workflow Service configuration file is required with which to perform di" +
+            this.lblConfigNotify.AutoSize = true;
+            this.lblConfigNotify.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.lblConfigNotify.Location = new System.Drawing.Point(5, 29);
+            this.lblConfigNotify.Name = "lblConfigNotify";
+            this.lblConfigNotify.Size = new System.Drawing.Size(441, 13);
+            this.lblConfigNotify.TabIndex = 18;
+            this.lblConfigNotify.Text = "A BELMEVEL Workflow Service configuration file is required with which to perform di" +
     "agnostics.";
             // 
             // btnBrowse
@@ -389,7 +389,7 @@ namespace PriviTix
             this.btnBrowse.TabIndex = 17;
             this.btnBrowse.Text = "Browse";
             this.btnBrowse.UseVisualStyleBackColor = true;
-            this.btnBrowse.Click += new System.EventHandler(this.button3_Click);
+            this.btnBrowse.Click += new System.EventHandler(this.btnBrowse_Click);
             // 
             // txtConfig
             // 
@@ -403,7 +403,7 @@ namespace PriviTix
             // 
             this.gbxWorkflowTemplates.Controls.Add(this.rbtCustomTemplates);
             this.gbxWorkflowTemplates.Controls.Add(this.rbtDefaultTemplates);
-            this.gbxWorkflowTemplates.Controls.Add(this.lblTemplatesNotfiy);
+            this.gbxWorkflowTemplates.Controls.Add(this.lblTemplatesNotify);
             this.gbxWorkflowTemplates.Controls.Add(this.btnBrowseTemplates);
             this.gbxWorkflowTemplates.Controls.Add(this.txtTemplates);
             this.gbxWorkflowTemplates.Location = new System.Drawing.Point(12, 199);
@@ -437,15 +437,15 @@ namespace PriviTix
     " the machine.";
             this.rbtDefaultTemplates.UseVisualStyleBackColor = true;
             // 
-            // lblTemplatesNotfiy
+            // lblTemplatesNotify
             // 
-            this.lblTemplatesNotfiy.AutoSize = true;
-            this.lblTemplatesNotfiy.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.lblTemplatesNotfiy.Location = new System.Drawing.Point(5, 29);
-            this.lblTemplatesNotfiy.Name = "lblTemplatesNotfiy";
-            this.lblTemplatesNotfiy.Size = new System.Drawing.Size(385, 13);
-            this.lblTemplatesNotfiy.TabIndex = 23;
-            this.lblTemplatesNotfiy.Text = "A BELMEVEL Workflow Service templates folder is required to perform diagnostics.";
+            this.lblTemplatesNotify.AutoSize = true;
+            this.lblTemplatesNotify.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.lblTemplatesNotify.Location = new System.Drawing.Point(5, 29);
+            this.lblTemplatesNotify.Name = "lblTemplatesNotify";
+            this.lblTemplatesNotify.Size = new System.Drawing.Size(385, 13);
+            this.lblTemplatesNotify.TabIndex = 23;
+            this.lblTemplatesNotify.Text = "A BELMEVEL Workflow Service templates folder is required to perform diagnostics.";
             // 
             // btnBrowseTemplates
             // 
@@ -498,8 +498,8 @@ namespace PriviTix
             this.Controls.Add(this.lblWarning);
             this.Controls.Add(this.gbxWorkflowTemplates);
             this.Controls.Add(this.gbxWorkflowConfig);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnCancel);
+            this.Controls.Add(this.btnOK);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;

@@ -94,7 +94,7 @@ namespace PriviTix.Tests
                 // the program reads the settings that it writes on OK, as it does on .NET.
                 object system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
-                (answer ?? (d => Click(d, "button1")))(dialog);
+                (answer ?? (d => Click(d, "btnOK")))(dialog);
                 if (dialog.DialogResult == DialogResult.None)
                 {
                     throw new InvalidOperationException("The dialog did not close on the answer");
@@ -118,7 +118,7 @@ namespace PriviTix.Tests
             {
                 ((RadioButton)Find(dialog, "rbtCustom")).Checked = true;
                 Find(dialog, "txtConfig").Text = file;
-                Click(dialog, "button1");
+                Click(dialog, "btnOK");
             };
         }
 

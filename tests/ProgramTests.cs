@@ -20,7 +20,7 @@ namespace PriviTix.Tests
                 installedOffered = Find(dialog, "rbtDefault").Enabled && Find(dialog, "rbtDefaultTemplates").Enabled;
                 file = dialog.StoreConfigurationFile;
                 folder = dialog.StoreTemplatesFolder;
-                Click(dialog, "button2");
+                Click(dialog, "btnCancel");
             });
             var main = new Thread(() => typeof(Tester).Assembly.GetType("PriviTix.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
             main.SetApartmentState(ApartmentState.STA);
@@ -51,12 +51,12 @@ namespace PriviTix.Tests
                         Find(dialog, "txtConfig").Text = Root + "/stubs/service/" + paths[0];
                         Find(dialog, "txtTemplates").Text = Root + "/stubs/service/" + paths[1];
                         Task<string> box = AnswerMessageBox();
-                        Click(dialog, "button1");
+                        Click(dialog, "btnOK");
                         refusals.Add(box.Result);
                         Assert.True(dialog.Visible);
                     }
                     Find(dialog, "txtTemplates").Text = Root + "/stubs/service/Templates";
-                    Click(dialog, "button1");
+                    Click(dialog, "btnOK");
                 });
 
                 Assert.Equal(new[] { "Configuration file selection", "Configuration file selection" }, refusals);
