@@ -70,7 +70,7 @@ namespace PriviTix
                                              "PRODUCT-ID: Codejock.ReportControl.ActiveX.v13.3" + Environment.NewLine +
                                              "VALIDATE-CODE: <REPORTCONTROL-VALIDATE-CODE>";
 
-        private string WorklfowHostLibraryVersion = string.Empty;
+        private string WorkflowHostLibraryVersion = string.Empty;
 
         public Tester()
         {
@@ -609,21 +609,21 @@ namespace PriviTix
                     Directory.CreateDirectory(DestFolder);
                 }
 
-                foreach (string fleName in Directory.GetFiles(SourceFolder))
+                foreach (string filePath in Directory.GetFiles(SourceFolder))
                 {
                     // The file name is the text after the last backslash, so source paths are
                     // expected to use backslashes.
-                    string fName = fleName.Substring(fleName.LastIndexOf(@"\") + 1);
+                    string fName = filePath.Substring(filePath.LastIndexOf(@"\") + 1);
 
                     if (Overwrite)
                     {
-                        File.Copy(fleName, DestFolder + fName, Overwrite);
+                        File.Copy(filePath, DestFolder + fName, Overwrite);
                     }
                     else
                     {
                         if (!File.Exists(DestFolder + fName))
                         {
-                            File.Copy(fleName, DestFolder + fName, Overwrite);
+                            File.Copy(filePath, DestFolder + fName, Overwrite);
                         }
                     }
                 }
@@ -648,7 +648,7 @@ namespace PriviTix
                 }
 
                 StringBuilder logBuilder = new StringBuilder();
-                logBuilder.Append(string.Format(@"<SWSDiagnosticLog SWSDianosticsVersion=""{0}"" SWSVersion=""{1}"" >", Assembly.GetExecutingAssembly().GetName().Version, WorklfowHostLibraryVersion));
+                logBuilder.Append(string.Format(@"<SWSDiagnosticLog SWSDianosticsVersion=""{0}"" SWSVersion=""{1}"" >", Assembly.GetExecutingAssembly().GetName().Version, WorkflowHostLibraryVersion));
 
                 foreach (ListViewItem li in lstLogging.Items)
                 {
@@ -917,13 +917,13 @@ namespace PriviTix
                 MainServiceHost.AddServiceEndpoint(typeof(ISYSPROWorkflowService), serviceBinding, new Uri(SoapServiceBaseAddress + "Soap"));
 
                 //Throttling behaviour
-                var throttlingBehaivior = new ServiceThrottlingBehavior();
+                var throttlingBehavior = new ServiceThrottlingBehavior();
                 // Throttling limits are raised to 10000 so many concurrent calls from instance
                 // start-up are not queued.
-                throttlingBehaivior.MaxConcurrentCalls = 10000;
-                throttlingBehaivior.MaxConcurrentInstances = 10000;
-                throttlingBehaivior.MaxConcurrentSessions = 10000;
-                MainServiceHost.Description.Behaviors.Add(throttlingBehaivior);
+                throttlingBehavior.MaxConcurrentCalls = 10000;
+                throttlingBehavior.MaxConcurrentInstances = 10000;
+                throttlingBehavior.MaxConcurrentSessions = 10000;
+                MainServiceHost.Description.Behaviors.Add(throttlingBehavior);
 
                 //Enable WCF REST endpoints
                 var webHttpBinding = new WebHttpBinding();
@@ -953,16 +953,16 @@ namespace PriviTix
                 restEP.Behaviors.Add(new WebHttpBehavior());
 
                 //Discovery proxy endpoints
-                var serviceDiscordoveryBehavior = new ServiceDiscoveryBehavior();
-                MainServiceHost.Description.Behaviors.Add(serviceDiscordoveryBehavior);
+                var serviceDiscoveryBehavior = new ServiceDiscoveryBehavior();
+                MainServiceHost.Description.Behaviors.Add(serviceDiscoveryBehavior);
 
                 // The UDP discovery endpoint, together with ServiceDiscoveryBehavior, lets clients
                 // find the host with WS-Discovery 1.1.
-                var udpDiscordoveryEndpoint = new UdpDiscoveryEndpoint(DiscoveryVersion.WSDiscovery11);
+                var udpDiscoveryEndpoint = new UdpDiscoveryEndpoint(DiscoveryVersion.WSDiscovery11);
                 MainServiceHost.Description.Behaviors.Add(new ErrorHandlerBehaviorAttribute("BELMEVEL SWS Diagnostics", "", ""));
                 try
                 {
-                    MainServiceHost.AddServiceEndpoint(udpDiscordoveryEndpoint);
+                    MainServiceHost.AddServiceEndpoint(udpDiscoveryEndpoint);
                 }
                 catch (Exception ex)
                 {
@@ -985,9 +985,8 @@ namespace PriviTix
                     // Its value, prefixed with "Instance", is sent to the service.
                     if (currentKey.StartsWith("instancekey"))
                     {
-                        // str is declared inside the loop, so each thread captures its own
-                        // instance name.
-                        string str = "Instance" + ConfigurationManager.AppSettings[currentKey];
+                        // Declared inside the loop, so each thread captures its own instance name.
+                        string instanceName = "Instance" + ConfigurationManager.AppSettings[currentKey];
                         // One thread per instance calls back into the host just opened. Start
                         // returns at once, and results arrive later through the live log.
                         var t = new Thread(() =>
@@ -1006,7 +1005,7 @@ namespace PriviTix
                                     ((IContextChannel)proxy).OperationTimeout = TimeSpan.FromMinutes(10);
                                     ((IContextChannel)proxy).Open();
 
-                                    BELMEVELOutput oResult = proxy.LoadAllCompanyDetails(str, "");
+                                    BELMEVELOutput oResult = proxy.LoadAllCompanyDetails(instanceName, "");
                                     int iConnectAttempts = 0;
 
                                     // After the first call, up to 5 retries are made 5 seconds
@@ -1021,7 +1020,7 @@ namespace PriviTix
 
                                         if (oResult.IsError)
                                         {
-                                            oResult = proxy.LoadAllCompanyDetails(str, "");
+                                            oResult = proxy.LoadAllCompanyDetails(instanceName, "");
                                         }
 
                                         iConnectAttempts++;
@@ -1029,32 +1028,32 @@ namespace PriviTix
 
                                     if (oResult.IsError)
                                     {
-                                        WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Error", DateTime.Now);
+                                        WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Error", DateTime.Now);
                                     }
                                     else
                                     {
-                                        WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Information", DateTime.Now);
+                                        WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Information", DateTime.Now);
 
                                         // Workflows are stopped before being started, so each
                                         // instance begins from a known state.
-                                        oResult = proxy.StopAllWorkflows(str);
+                                        oResult = proxy.StopAllWorkflows(instanceName);
                                         if (oResult.IsError)
                                         {
-                                            WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Error", DateTime.Now);
+                                            WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Error", DateTime.Now);
                                         }
                                         else
                                         {
-                                            WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Information", DateTime.Now);
+                                            WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Information", DateTime.Now);
 
-                                            oResult = proxy.StartAllWorkflows(str);
+                                            oResult = proxy.StartAllWorkflows(instanceName);
 
                                             if (oResult.IsError)
                                             {
-                                                WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Error", DateTime.Now);
+                                                WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Error", DateTime.Now);
                                             }
                                             else
                                             {
-                                                WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Information", DateTime.Now);
+                                                WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Information", DateTime.Now);
                                             }
                                         }
                                     }
@@ -1064,8 +1063,8 @@ namespace PriviTix
                                     {
                                         // Every instance thread writes this field. The version
                                         // from the last thread to finish is the one exported.
-                                        WorklfowHostLibraryVersion = oResult.Message;
-                                        WriteEventLogMessage("BELMEVEL Workflow Host Library version: " + WorklfowHostLibraryVersion, "Information", DateTime.Now);
+                                        WorkflowHostLibraryVersion = oResult.Message;
+                                        WriteEventLogMessage("BELMEVEL Workflow Host Library version: " + WorkflowHostLibraryVersion, "Information", DateTime.Now);
                                     }
                                     else
                                     {
@@ -1161,9 +1160,9 @@ namespace PriviTix
                 {
                     if (currentKey.StartsWith("instancekey"))
                     {
-                        string str = "Instance" + ConfigurationManager.AppSettings[currentKey];
-                        // Each thread captures its own str and logs its own result. The stop
-                        // message therefore appears once per instance.
+                        string instanceName = "Instance" + ConfigurationManager.AppSettings[currentKey];
+                        // Each thread captures its own instance name and logs its own result. The
+                        // stop message therefore appears once per instance.
                         var t = new Thread(() =>
                         {
                             ChannelFactory<ISYSPROWorkflowService> factory = null;
@@ -1180,10 +1179,10 @@ namespace PriviTix
                                     ((IContextChannel)proxy).OperationTimeout = TimeSpan.FromMinutes(10);
                                     ((IContextChannel)proxy).Open();
 
-                                    BELMEVELOutput oResult = proxy.StopAllWorkflows(str);
+                                    BELMEVELOutput oResult = proxy.StopAllWorkflows(instanceName);
                                     if (oResult.IsError)
                                     {
-                                        WriteEventLogMessage(oResult.Message + " (Instance " + str + ")", "Error", DateTime.Now);
+                                        WriteEventLogMessage(oResult.Message + " (Instance " + instanceName + ")", "Error", DateTime.Now);
                                     }
                                     else
                                     {
