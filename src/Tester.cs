@@ -33,7 +33,7 @@ namespace PriviTix
         /// This is Int32.MaxValue, used where a size or quota is given as a named limit instead of
         /// the constant.
         /// </summary>
-        const int GENERAL_MAX = 2147483647;
+        const int GENERAL_MAX = Int32.MaxValue;
         /// <summary>
         /// StartSWS, CheckSWSStarted and StopSWS use these when a setting is missing, so all three
         /// reach the same address.
@@ -242,9 +242,8 @@ namespace PriviTix
         {
             try
             {
-                Exception ex = e.Exception;
                 WriteEventLogMessage("BELMEVEL Workflow Service host executable - Application_ThreadException - " + AppDomain.CurrentDomain.FriendlyName + " - " +
-                                     ex.ToString(), "Error", DateTime.Now);
+                                     e.Exception.ToString(), "Error", DateTime.Now);
             }
             catch (Exception)
             {
@@ -410,7 +409,6 @@ namespace PriviTix
                         if (fbd.ShowDialog() == DialogResult.OK)
                         {
                             string selectedFolder = fbd.SelectedPath + @"\";
-                            string assemblyVersion = Application.ProductVersion;
                             string sourceSWSLogFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\SYSPROWorkflowHost.dll.Log" ;
 
                             if (File.Exists(sourceSWSLogFile))
